@@ -1,0 +1,9 @@
+using System;
+using System.Windows.Forms;
+
+static class Program {
+  [STAThread]
+  static void Main() {
+    Application.Run(new RetsudenEditorForm());
+  }
+}
