@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 
 public class LegacyBridge
 {
@@ -28,6 +29,28 @@ internal partial class CastleData
         lstStrRetsuden = new List<string>();
         // Runs after the lists are created, since the import fills them.
         CastleData_Import();
+    }
+
+    /// <summary>
+    /// Reads the castle entries of Message.n6p in the working folder, which follow its heirlooms.
+    /// </summary>
+    private void CastleData_Import()
+    {
+        byte[] data = File.ReadAllBytes("Message.n6p");
+        RetsudenFile.ReadEntries(data, RetsudenFile.GetMessageCastleStart(data), int.MaxValue, 0, lstStrFullName, lstStrRubyYomi, lstStrBornEtc, lstStrRetsuden);
+    }
+
+    /// <summary>
+    /// Writes the castles into Message.n6p in the working folder, and keeps its heirloom part as it is.
+    /// </summary>
+    public void AllSaveToMessageN6P()
+    {
+        byte[] data = File.ReadAllBytes("Message.n6p");
+        using (FileStream fs = File.Create("Message.n6p"))
+        {
+            fs.Write(data, 0, RetsudenFile.GetMessageCastleStart(data));
+            RetsudenFile.WriteEntries(fs, 0, lstStrFullName.Count, lstStrFullName, lstStrRubyYomi, lstStrBornEtc, lstStrRetsuden);
+        }
     }
 
     /// <summary>
