@@ -314,6 +314,19 @@ partial class RetsudenEditorForm : Form {
     }
   }
 
+  private void Bushou_btnExport_Click(Object sender, EventArgs e) {
+    SaveFileDialog sfdWriteBushouData = new SaveFileDialog();
+    sfdWriteBushouData.InitialDirectory = ".";
+    sfdWriteBushouData.Filter = "武将列伝ファイル(*.n6b)|*.n6b";
+    sfdWriteBushouData.FilterIndex = 1;
+    sfdWriteBushouData.Title = "武将の列伝を出力するファイルを選択してください";
+    sfdWriteBushouData.RestoreDirectory = true;
+    if (sfdWriteBushouData.ShowDialog() == DialogResult.OK) {
+      // The selected slot is written as the file's one entry.
+      this.bdBushouData.SetOneBushouExportData(sfdWriteBushouData.FileName, GetBushouCBSelectedIndex());
+    }
+  }
+
   private void Bushou_btnAllSave_Click(Object sender, EventArgs e) {
     bdBushouData.AllSaveToBFileN6P();
   }
@@ -1079,5 +1092,54 @@ partial class RetsudenEditorForm : Form {
     this.tbCastleRubyYomi.Width = this.GetStringMeasure(this.tbCastleRubyYomi.Text);
     this.tbCastleBornEtc.Left = this.tbCastleRubyYomi.Right + 8;
     this.tbCastleBornEtc.Width = this.GetStringMeasure(this.tbCastleBornEtc.Text);
+  }
+
+  private void Castle_AddElementTreeView() {
+    for (int i = 0; i < this.bdCastleData.lstStrFullName.Count; i++) {
+      // Castle labels use the heirloom form "{0:000} - name". The node's place in the flat list is
+      // its castle's index.
+      TreeNode node = new TreeNode(string.Format("{0:000} - {1}", i, this.bdCastleData.lstStrFullName[i]));
+      this.tvCastleList.Nodes.Add(node);
+      this.refTvCastleListNodes.Add(node);
+    }
+  }
+
+  private void Castle_BDataToTextBox() {
+    int index = this.GetCastleFlatSelectedIndex();
+    this.tbCastleFullName.Text = this.bdCastleData.lstStrFullName[index];
+    this.tbCastleRubyYomi.Text = this.bdCastleData.lstStrRubyYomi[index];
+    this.tbCastleBornEtc.Text = this.bdCastleData.lstStrBornEtc[index];
+    this.tbCastleRetsuden.Text = this.bdCastleData.lstStrRetsuden[index];
+  }
+
+  private void Castle_tbFullName_TextChanged(Object sender, EventArgs e) {
+    int index = this.GetCastleFlatSelectedIndex();
+    this.bdCastleData.lstStrFullName[index] = this.tbCastleFullName.Text;
+
+    // Relabelling a node does not change the selection, so the AfterSelect handler stays attached.
+    this.refTvCastleListNodes[index].Text = string.Format("{0:000} - {1}", index, this.tbCastleFullName.Text);
+    Castle_TextBoxWidthUpdate();
+  }
+
+  private void Castle_tbRubyYomi_TextChanged(Object sender, EventArgs e) {
+    int index = this.GetCastleFlatSelectedIndex();
+    this.bdCastleData.lstStrRubyYomi[index] = this.tbCastleRubyYomi.Text;
+    Castle_TextBoxWidthUpdate();
+  }
+
+  private void Castle_tbRetsuden_TextChanged(Object sender, EventArgs e) {
+    int index = this.GetCastleFlatSelectedIndex();
+    this.bdCastleData.lstStrRetsuden[index] = this.tbCastleRetsuden.Text;
+  }
+
+  /// <summary>
+  /// The width of the text in the font chosen on the shown tab, plus the room a text box needs
+  /// around it.
+  /// </summary>
+  private int GetStringMeasure(string strText) {
+    Font font = this.fontBushou;
+    if (this.tcRE.SelectedTab == this.tpKahou) font = this.fontKahou;
+    if (this.tcRE.SelectedTab == this.tpCastle) font = this.fontCastle;
+    return TextRenderer.MeasureText(strText, font).Width + 12;
   }
 }
