@@ -268,7 +268,14 @@ partial class RetsudenEditorForm : Form {
     int endindex = this.GetBushouCBSelectedIndex() + 1;
     // The search text is used as a regular expression, not a literal. It is matched against the
     // whole label, so it can hit the "0000" number prefix as well as the name.
-    Regex regex = new Regex(this.tbBushouSearch.Text);
+    Regex regex;
+    try {
+      regex = new Regex(this.tbBushouSearch.Text);
+    }
+    catch (ArgumentException) {
+      // An unfinished pattern, such as an unclosed bracket, finds nothing.
+      return ;
+    }
     for (int index = endindex; index < this.lbBushouList.Items.Count ; index++) {
       Match match = regex.Match((string)this.lbBushouList.Items[index]);
       if (match.Success) {
@@ -491,10 +498,10 @@ partial class RetsudenEditorForm : Form {
   }
 
   private void Bushou_btnDelBushous_Click(Object sender, EventArgs e) {
-    // The last 50 slots are removed. For example, with 1050 entries this is 1049, the lower bound
-    // is 999, and the loop removes 1049 down to 1000.
+    // The last 50 slots are removed, or all but slot 0 when there are fewer than 51. For example,
+    // with 1050 entries this is 1049, the lower bound is 999, and the loop removes 1049 down to 1000.
     int nStartIndex = this.lbBushouList.Items.Count - 1;
-    int nLast50Minus = nStartIndex - 50;
+    int nLast50Minus = Math.Max(nStartIndex - 50, 0);
 
     // If the selection lies inside the block being removed, move it first to the highest surviving
     // slot. The selection then never points at a row that is about to disappear.
@@ -699,7 +706,13 @@ partial class RetsudenEditorForm : Form {
     if (this.tbKahouSearch.Text == "")return ;
 
     int endindex = this.GetKahouCBSelectedIndex() + 1;
-    Regex regex = new Regex(this.tbKahouSearch.Text);
+    Regex regex;
+    try {
+      regex = new Regex(this.tbKahouSearch.Text);
+    }
+    catch (ArgumentException) {
+      return ;
+    }
     for (int index = endindex; index < this.lbKahouList.Items.Count ; index++) {
       Match match = regex.Match((string)this.lbKahouList.Items[index]);
       if (match.Success) {
@@ -1015,7 +1028,13 @@ partial class RetsudenEditorForm : Form {
     // The castle search works like the list search but over the flat node list, wrapping from one
     // past the selected node.
     int endindex = this.GetCastleFlatSelectedIndex() + 1;
-    Regex regex = new Regex(this.tbCastleSearch.Text);
+    Regex regex;
+    try {
+      regex = new Regex(this.tbCastleSearch.Text);
+    }
+    catch (ArgumentException) {
+      return ;
+    }
     for (int index = endindex; index < this.refTvCastleListNodes.Count ; index++) {
       Match match = regex.Match(this.refTvCastleListNodes[index].Text);
       if (match.Success) {

@@ -112,6 +112,10 @@ public class RetsudenEditorFormTests : IDisposable
         Assert.Equal(2, lb.SelectedIndex);
         Assert.Equal("上杉謙信", Get<TextBox>("tbBushouFullName").Text);
 
+        // An unclosed bracket finds nothing, as does an empty box.
+        tbSearch.Text = "謙信(";
+        Press(tbSearch, Keys.Return);
+        Assert.Equal(2, lb.SelectedIndex);
         tbSearch.Text = "";
         Press(tbSearch, Keys.Return);
         Assert.Equal(2, lb.SelectedIndex);
@@ -170,6 +174,11 @@ public class RetsudenEditorFormTests : IDisposable
         Assert.Equal(5, lb.Items.Count);
         Assert.Equal(5, Get<BushouData>("bdBushouData").lstStrRetsuden.Count);
         Assert.Equal(4, lb.SelectedIndex);
+
+        // With fewer than 51 slots, all but slot 0 go.
+        Get<Button>("btnBushouDels").PerformClick();
+        Assert.Equal(1, Get<BushouData>("bdBushouData").lstStrFullName.Count);
+        Assert.Equal(0, lb.SelectedIndex);
     }
 
     [Fact]
@@ -233,6 +242,9 @@ public class RetsudenEditorFormTests : IDisposable
         Get<Button>("btnCastleSearch").PerformClick();
         Assert.Same(tv.Nodes[2], tv.SelectedNode);
         Assert.Equal("春日山城", Get<TextBox>("tbCastleFullName").Text);
+        Press(Get<TextBox>("tbCastleSearch"), Keys.F3);
+        Assert.Same(tv.Nodes[0], tv.SelectedNode);
+        Get<TextBox>("tbCastleSearch").Text = "[春日山";
         Press(Get<TextBox>("tbCastleSearch"), Keys.F3);
         Assert.Same(tv.Nodes[0], tv.SelectedNode);
     }
