@@ -177,8 +177,8 @@ partial class RetsudenEditorForm : Form {
     this.cbFontBushou.Top = this.plBushouRetsuden.Bottom + 10;
     this.cbFontBushou.Height = this.tbBushouSearch.Height;
     Bushou_GetValidTenshoukiFontList();
-    // Called directly with null arguments to apply the first font before the handler is wired. It
-    // reads Items at SelectedIndex, so it expects at least one candidate font to be installed.
+    // Called directly with null arguments to apply the first font before the handler is wired. With
+    // no candidate font installed, the fields take the form's font.
     Bushou_cbFont_SelectedIndexChanged(null, null);
 
     this.btnBushouAdds = new System.Windows.Forms.Button();
@@ -304,6 +304,7 @@ partial class RetsudenEditorForm : Form {
 
   private void Bushou_btnImport_Click(Object sender, EventArgs e) {
     OpenFileDialog ofdReadBushouData = new OpenFileDialog();
+    if (this.ofdBushouImport != null) this.ofdBushouImport.Dispose();
     this.ofdBushouImport = ofdReadBushouData;
     ofdReadBushouData.InitialDirectory = ".";
     ofdReadBushouData.Filter = "天翔記武将列伝ファイル(*.n6b)|*.n6b";
@@ -341,11 +342,13 @@ partial class RetsudenEditorForm : Form {
   private void Bushou_cbFont_SelectedIndexChanged(Object sender, EventArgs e) {
     // The font is fixed at 12 points. Field widths come from measuring text, so changing the font
     // affects the layout the next time the widths are updated.
-    this.fontBushou = new Font((string)this.cbFontBushou.Items[this.cbFontBushou.SelectedIndex], 12, FontStyle.Regular);
+    Font fontOld = this.fontBushou;
+    this.fontBushou = this.cbFontBushou.SelectedIndex < 0 ? this.Font : new Font((string)this.cbFontBushou.Items[this.cbFontBushou.SelectedIndex], 12, FontStyle.Regular);
     this.tbBushouFullName.Font = this.fontBushou;
     this.tbBushouRubyYomi.Font = this.fontBushou;
     this.tbBushouBornEtc.Font = this.fontBushou;
     this.tbBushouRetsuden.Font = this.fontBushou;
+    if (fontOld != null) fontOld.Dispose();
   }
 
   /// <summary>
@@ -398,7 +401,7 @@ partial class RetsudenEditorForm : Form {
   /// This keeps the last valid selection so it can be restored if the list loses its selection.
   /// </summary>
   private void ModifyCBBushouSelectedIndex() {
-    int index = this.GetBushouCBSelectedIndex();
+    int index = this.lbBushouList.SelectedIndex;
     if (index == -1) {
       this.lbBushouList.SelectedIndex = this.iLastBushouListSelected;
     }
@@ -748,11 +751,13 @@ partial class RetsudenEditorForm : Form {
   }
 
   private void Kahou_cbFont_SelectedIndexChanged(Object sender, EventArgs e) {
-    this.fontKahou = new Font((string)this.cbFontKahou.Items[this.cbFontKahou.SelectedIndex], 12, FontStyle.Regular);
+    Font fontOld = this.fontKahou;
+    this.fontKahou = this.cbFontKahou.SelectedIndex < 0 ? this.Font : new Font((string)this.cbFontKahou.Items[this.cbFontKahou.SelectedIndex], 12, FontStyle.Regular);
     this.tbKahouFullName.Font = this.fontKahou;
     this.tbKahouRubyYomi.Font = this.fontKahou;
     this.tbKahouBornEtc.Font = this.fontKahou;
     this.tbKahouRetsuden.Font = this.fontKahou;
+    if (fontOld != null) fontOld.Dispose();
   }
 
   private void Kahou_GetValidTenshoukiFontList() {
@@ -783,7 +788,7 @@ partial class RetsudenEditorForm : Form {
   }
 
   private void ModifyCBKahouSelectedIndex() {
-    int index = this.GetKahouCBSelectedIndex();
+    int index = this.lbKahouList.SelectedIndex;
     if (index == -1) {
       this.lbKahouList.SelectedIndex = this.iLastKahouListSelected;
     }
@@ -1065,11 +1070,13 @@ partial class RetsudenEditorForm : Form {
   }
 
   private void Castle_cbFont_SelectedIndexChanged(Object sender, EventArgs e) {
-    this.fontCastle = new Font((string)this.cbFontCastle.Items[this.cbFontCastle.SelectedIndex], 12, FontStyle.Regular);
+    Font fontOld = this.fontCastle;
+    this.fontCastle = this.cbFontCastle.SelectedIndex < 0 ? this.Font : new Font((string)this.cbFontCastle.Items[this.cbFontCastle.SelectedIndex], 12, FontStyle.Regular);
     this.tbCastleFullName.Font = this.fontCastle;
     this.tbCastleRubyYomi.Font = this.fontCastle;
     this.tbCastleBornEtc.Font = this.fontCastle;
     this.tbCastleRetsuden.Font = this.fontCastle;
+    if (fontOld != null) fontOld.Dispose();
   }
 
   private void Castle_GetValidTenshoukiFontList() {
