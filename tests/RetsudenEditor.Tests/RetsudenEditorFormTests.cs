@@ -177,7 +177,7 @@ public class RetsudenEditorFormTests : IDisposable
 
         // With fewer than 51 slots, all but slot 0 go.
         Get<Button>("btnBushouDels").PerformClick();
-        Assert.Equal(1, Get<BushouData>("bdBushouData").lstStrFullName.Count);
+        Assert.Single(Get<BushouData>("bdBushouData").lstStrFullName);
         Assert.Equal(0, lb.SelectedIndex);
     }
 
